@@ -1,4 +1,4 @@
-// Stands in for the Bmob SDK: queries, table objects and their fields.
+// Stands in for the Bmob SDK and its server: queries, table objects and their fields.
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Nodes;
