@@ -181,14 +181,7 @@ namespace UnityEngine
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (parent is null)
-            {
-                SceneManager.roots.Remove(gameObject);
-            }
-            else
-            {
-                parent.children.Remove(this);
-            }
+            Detach();
             parent = p;
             if (p is null)
             {
@@ -197,6 +190,19 @@ namespace UnityEngine
             else
             {
                 p.children.Add(this);
+            }
+        }
+
+        // Takes the object out of its parent's children, or out of the scene's roots
+        internal void Detach()
+        {
+            if (parent is null)
+            {
+                SceneManager.roots.Remove(gameObject);
+            }
+            else
+            {
+                parent.children.Remove(this);
             }
         }
 

@@ -59,14 +59,7 @@ namespace UnityEngine
         static void Kill(GameObject go)
         {
             go.destroyed = true;
-            if (go.transform.parent is null)
-            {
-                SceneManager.roots.Remove(go);
-            }
-            else
-            {
-                go.transform.parent.children.Remove(go.transform);
-            }
+            go.transform.Detach();
             foreach (Transform child in go.transform.children.ToArray())
             {
                 Kill(child.gameObject);
