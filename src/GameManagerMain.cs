@@ -196,6 +196,7 @@ public class GameManagerMain : MonoBehaviour
     private void RightClick()
     {
         effect.Play();
+        StopCoroutine("RedrawPanel");
         StartCoroutine("RedrawPanel");
         
     }

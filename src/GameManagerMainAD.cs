@@ -200,6 +200,7 @@ public class GameManagerMainAD : MonoBehaviour
     void RightClick()
     {
         effect.Play();
+        StopCoroutine("RedrawPanel");
         StartCoroutine("RedrawPanel");
 
     }

@@ -93,6 +93,10 @@ public class RankManager : MonoBehaviour
         bq.OrderByDescending("scoreClassic");//这里的条件是根据分数倒序排序
 
         this.bmobUnity.Find<GameScore>(TABLENAME, bq, (resp, exception) => {
+            if (!toggleClassic.isOn)
+            {
+                return;
+            }
             if (exception != null)
             {
                 infoText.text = "无法连接至服务器";
@@ -134,6 +138,10 @@ public class RankManager : MonoBehaviour
         bq.OrderByDescending("scoreTimer");//这里的条件是根据分数倒序排序
 
         this.bmobUnity.Find<GameScore>(TABLENAME, bq, (resp, exception) => {
+            if (!toggleTimer.isOn)
+            {
+                return;
+            }
             if (exception != null)
             {
                 infoText.text = "无法连接至服务器";
@@ -179,6 +187,10 @@ public class RankManager : MonoBehaviour
         bq.OrderByDescending("scoreEndless");//这里的条件是根据分数倒序排序
 
         this.bmobUnity.Find<GameScore>(TABLENAME, bq, (resp, exception) => {
+            if (!toggleEndless.isOn)
+            {
+                return;
+            }
             if (exception != null)
             {
                 infoText.text = "无法连接至服务器";
@@ -276,7 +288,7 @@ public class RankManager : MonoBehaviour
 
         {
 
-            s += str.Substring(r.Next(0, str.Length - 1), 1);
+            s += str.Substring(r.Next(0, str.Length), 1);
 
         }
 

@@ -158,6 +158,8 @@ public class JobTests : IDisposable
         Player.Wait(1);
         Player.Tap("Block(Clone)", Odd());
         Assert.True(Get<AudioSource>("EffectSound").isPlaying);
+        // A second odd tap within the 0.3 s scores once
+        Player.Tap("Block(Clone)", Odd());
         Player.Wait(0.3);
         Assert.Equal("1", Get<Text>("Score").text);
         Assert.Equal(9, Tiles().Count);

@@ -233,7 +233,13 @@ namespace UnityEngine
         public void StartCoroutine(string methodName)
         {
             MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            StartCoroutine((IEnumerator)method.Invoke(this, null));
+            Player.StartCoroutine(this, (IEnumerator)method.Invoke(this, null), methodName);
+        }
+
+        // Stops the ones started by that method's name
+        public void StopCoroutine(string methodName)
+        {
+            Player.StopCoroutine(this, methodName);
         }
 
         public static void print(object message)

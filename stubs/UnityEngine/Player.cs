@@ -21,6 +21,7 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public IEnumerator body;
+            public string name;
             public float until;
         }
 
@@ -119,11 +120,16 @@ namespace UnityEngine
             }
         }
 
-        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body)
+        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body, string name = null)
         {
-            Routine routine = new Routine { owner = owner, body = body };
+            Routine routine = new Routine { owner = owner, body = body, name = name };
             routines.Add(routine);
             Step(routine);
+        }
+
+        internal static void StopCoroutine(MonoBehaviour owner, string name)
+        {
+            routines.RemoveAll(routine => routine.owner == owner && routine.name == name);
         }
 
         static void Step(Routine routine)
