@@ -198,7 +198,7 @@ public class TimerGameManager : MonoBehaviour
         // Asks the server for rows that already use this nickname. The name is saved only when
         // none are found.
         queryName.WhereEqualTo("playerName", nameText.text);
-        bmobUnity.Find<GameScore>(TABLENAME, queryName, (BmobCallback<QueryCallbackData<GameScore>>)((respQuery, exceptionQuery) =>
+        bmobUnity.Find<GameScore>(TABLENAME, queryName, (respQuery, exceptionQuery) =>
         {
             if (exceptionQuery != null)
             {
@@ -218,7 +218,7 @@ public class TimerGameManager : MonoBehaviour
                     errorText.text = "该昵称已被注册";
                 }
             }
-        }));
+        });
         
     }
 
@@ -231,7 +231,7 @@ public class TimerGameManager : MonoBehaviour
 
         BmobQuery queryGame = new BmobQuery();
         queryGame.WhereEqualTo("playerName", data.playerName);
-        bmobUnity.Find<GameScore>(TABLENAME, queryGame, (BmobCallback<QueryCallbackData<GameScore>>)((respQuery, exceptionQuery) =>
+        bmobUnity.Find<GameScore>(TABLENAME, queryGame, (respQuery, exceptionQuery) =>
         {
             if (exceptionQuery != null)
             {
@@ -243,7 +243,7 @@ public class TimerGameManager : MonoBehaviour
                 // updated.
                 if (respQuery.results.Count == 0)
                 {
-                    bmobUnity.Create("GameScore", data, (BmobCallback<CreateCallbackData>)((resp, exception) =>
+                    bmobUnity.Create(TABLENAME, data, (resp, exception) =>
                     {
                         if (exception != null)
                         {
@@ -255,14 +255,14 @@ public class TimerGameManager : MonoBehaviour
                             infoText.text = "提交成功";
                         }
                         
-                    }));
+                    });
                 }
                 else
                 {
                     // Only the first matching row is updated, and its name and score are
                     // overwritten with the local values.
                     string scoreCardId = respQuery.results[0].objectId;
-                    bmobUnity.Update(TABLENAME, scoreCardId, data, (BmobCallback<UpdateCallbackData>)((resp, exception) =>
+                    bmobUnity.Update(TABLENAME, scoreCardId, data, (resp, exception) =>
                     {
                         if (exception != null)
                         {
@@ -274,9 +274,9 @@ public class TimerGameManager : MonoBehaviour
                             infoText.text = "提交成功";
                         }
 
-                    }));
+                    });
                 }
             }
-        }));
+        });
     }
 }
