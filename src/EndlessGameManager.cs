@@ -95,8 +95,7 @@ public class EndlessGameManager : MonoBehaviour
 
     private Color GetRandomColor()
     {
-        Color tmpColor = new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
-        return tmpColor;
+        return new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
     }
 
     private Color GetCloseColor(Color targetColor)
@@ -116,10 +115,9 @@ public class EndlessGameManager : MonoBehaviour
         }
         else
         {
-            tmpColor = GetCloseColor(targetColor);
+            return GetCloseColor(targetColor);
             
         }
-        return tmpColor;
         
         
         

@@ -152,8 +152,7 @@ public class GameManagerMain : MonoBehaviour
 
     private Color GetRandomColor()
     {
-        Color tmpColor = new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
-        return tmpColor;
+        return new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
     }
 
     private Color GetCloseColor(Color targetColor)
@@ -172,9 +171,8 @@ public class GameManagerMain : MonoBehaviour
         }
         else
         {
-            tmpColor = GetCloseColor(targetColor);
+            return GetCloseColor(targetColor);
         }
-        return tmpColor;
     }
 
     IEnumerator RedrawPanel()

@@ -149,9 +149,7 @@ public class GameManagerMainAD : MonoBehaviour
 
     Color GetRandomColor()
     {
-        Color rColor = new Color(Random.value, Random.value, Random.value);
-
-        return rColor;
+        return new Color(Random.value, Random.value, Random.value);
     }
 
     //将pointColor随机偏移
@@ -160,14 +158,13 @@ public class GameManagerMainAD : MonoBehaviour
         Color rColor = new Color(Random.Range(targetColor.r - colorMaxOffset, targetColor.r + colorMaxOffset),
                                  Random.Range(targetColor.g - colorMaxOffset, targetColor.g + colorMaxOffset),
                                  Random.Range(targetColor.b - colorMaxOffset, targetColor.b + colorMaxOffset));
-        bool s = Mathf.Abs(rColor.r - targetColor.r) < colorMinOffset ||
+        bool colorTooClose = Mathf.Abs(rColor.r - targetColor.r) < colorMinOffset ||
                  Mathf.Abs(rColor.g - targetColor.g) < colorMinOffset ||
                  Mathf.Abs(rColor.b - targetColor.b) < colorMinOffset;
 
-        if (!s) return rColor;
+        if (!colorTooClose) return rColor;
 
-        rColor = GetCloseColor(targetColor);
-        return rColor;
+        return GetCloseColor(targetColor);
 
     }
 

@@ -121,8 +121,7 @@ public class TimerGameManager : MonoBehaviour
 
     Color GetRandomColor()
     {
-        Color targetColor = new Color(Random.value, Random.value, Random.value);
-        return targetColor;
+        return new Color(Random.value, Random.value, Random.value);
     }
 
     Color GetCloseColor(Color targetColor)
@@ -143,8 +142,7 @@ public class TimerGameManager : MonoBehaviour
         else
         {
             // Retries recursively until at least one channel differs by colorMinOffset or more.
-            result = GetCloseColor(targetColor);
-            return result;
+            return GetCloseColor(targetColor);
         }
     }
 
