@@ -62,7 +62,7 @@ public class TimerGameManager : MonoBehaviour
 
     void Update()
     {
-        scoreText.text = string.Empty + score;
+        scoreText.text = "" + score;
         timerSlider.value = timer;
         // Once the timer reaches zero it stays there, so GameOver runs again on every later frame.
         if (timer <= 0)
